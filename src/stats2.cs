@@ -899,8 +899,8 @@ public class stats2 : MonoBehaviour
 				}
 
 				ptopdf.LISTESEMAINESAVECHEURES = "";
-				DateTime debutsem = cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[0])].dt;
-				// Steps back to the Monday of the first show's week, keeping its time of day.
+				DateTime debutsem = cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[0])].dt.Date;
+				// Steps back to the Monday of the first show's week, at midnight.
 				while (debutsem.DayOfWeek != DayOfWeek.Monday)
 				{
 					debutsem -= new System.TimeSpan(1, 0, 0, 0);
@@ -910,11 +910,11 @@ public class stats2 : MonoBehaviour
 					double totheures = 0;
 					for (int m = 0; m < contrats[k].showids.Count; m++)
 					{
-						// A week counts shows from Monday up to, but not including, the same time
-						// on Sunday; Sunday shows later in the day are not counted.
+						// A week counts shows from Monday 00:00 up to, but not including, the next
+						// Monday 00:00.
 						if (cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[m])].dt >= debutsem
 							&&
-							cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[m])].dt < (debutsem + new System.TimeSpan(6,0,0,0)))
+							cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[m])].dt < (debutsem + new System.TimeSpan(7,0,0,0)))
 						{
 							totheures += contrats[k].heurespershows[m];
 						}
@@ -929,11 +929,9 @@ public class stats2 : MonoBehaviour
 					debutsem += new System.TimeSpan(7, 0, 0, 0);
 				} while (debutsem < cloud.p_shows[cloud.getshowposfromid(contrats[k].showids[contrats[k].showids.Count - 1])].dt);
 
-				for (i = 1; i<contrats[k].showids.Count; i++)
+				for (i = 0; i<contrats[k].showids.Count; i++)
 				{
-					// Reads the room of the show found on the previous pass (j), before j moves on
-					// to show i. The first show's room therefore comes in at i = 1, and the last
-					// show's room is never read.
+					j = cloud.getshowposfromid(contrats[k].showids[i]);
 					roompos = cloud.getroomposfromid(cloud.p_shows[j].room);
 					if (roompos >= 0)
 					{
@@ -945,7 +943,6 @@ public class stats2 : MonoBehaviour
 						}
 					}
 
-					j = cloud.getshowposfromid(contrats[k].showids[i]);
 					string newcon = "- " + cloud.p_shows[j].showname + "  (n° d’objet :" + cloud.p_shows[j].internalid + ")";
 					if (!_contart.Contains(newcon))
 					{
