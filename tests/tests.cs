@@ -54,9 +54,10 @@ INSERT INTO transactions VALUES
 		return "http://127.0.0.1:" + port + "/";
 	}
 
+	/// <summary>Runs frames for ms milliseconds, then on until no coroutine is left.</summary>
 	static void frames(int ms)
 	{
-		for (int end = Environment.TickCount + ms; Environment.TickCount < end; engine.frame())
+		for (int end = Environment.TickCount + ms; Environment.TickCount < end || engine.busy; engine.frame())
 			Thread.Sleep(10);
 	}
 
