@@ -252,8 +252,23 @@ public class stats2 : MonoBehaviour
 				Debug.LogError("Erreur à la récupération de la liste des réservations");
 			else
 			{
-				// With no end date, enddate is MaxValue and this loop only stops when the date
-				// arithmetic overflows, so type 7 needs an end date.
+				// An empty start or end date stands for the day of the first or the last
+				// reservation fetched.
+				DateTime firstreserve = DateTime.MaxValue, lastreserve = DateTime.MinValue;
+				for (j = 0; j < cloud.p_reserves.Count; j++)
+				{
+					if (cloud.p_reserves[j].date < firstreserve)
+						firstreserve = cloud.p_reserves[j].date;
+					if (cloud.p_reserves[j].date > lastreserve)
+						lastreserve = cloud.p_reserves[j].date;
+				}
+				if (startdate == DateTime.MinValue)
+				{
+					startcountdate = firstreserve.Date;
+					endcountdate = startcountdate + new TimeSpan(23, 59, 59);
+				}
+				if (enddate == DateTime.MaxValue)
+					enddate = lastreserve;
 				while (startcountdate < enddate)
 				{
 					int count = 0;
@@ -702,9 +717,9 @@ public class stats2 : MonoBehaviour
 										// multiple of the unit value. Example: 45.00 with a unit
 										// of 15.00 prints "3x15.00=45.00€"; 40.00 with the same
 										// unit is shown in red as an abnormal amount.
-										if ((int)(showamounts[j2] / cloud.p_pms[j2].fixedvalue) == (showamounts[j2] / cloud.p_pms[j2].fixedvalue))
+										if (Math.Round(showamounts[j2] * 100) % Math.Round(cloud.p_pms[j2].fixedvalue * 100) == 0)
 										{
-											results.text += "\r\n" + cloud.p_pms[j2].title + " " + (int)(showamounts[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + showamounts[j2].ToString("0.00€");
+											results.text += "\r\n" + cloud.p_pms[j2].title + " " + Math.Round(showamounts[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + showamounts[j2].ToString("0.00€");
 										}
 										else
 										{
@@ -733,9 +748,9 @@ public class stats2 : MonoBehaviour
 									}
 									else
 									{
-                                        if ((int)(totalrecettes[j2] / cloud.p_pms[j2].fixedvalue) == (totalrecettes[j2] / cloud.p_pms[j2].fixedvalue))
+                                        if (Math.Round(totalrecettes[j2] * 100) % Math.Round(cloud.p_pms[j2].fixedvalue * 100) == 0)
                                         {
-                                            results.text += "\r\n" + cloud.p_pms[j2].title + " " + (int)(totalrecettes[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + totalrecettes[j2].ToString("0.00€");
+                                            results.text += "\r\n" + cloud.p_pms[j2].title + " " + Math.Round(totalrecettes[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + totalrecettes[j2].ToString("0.00€");
                                         }
                                         else
                                         {
@@ -1184,8 +1199,8 @@ public class stats2 : MonoBehaviour
 		double totaltva2 = 0;
 		for (k = 0; k < totarticlespertva.Count; k++)
 		{
-			// Rates with zero VAT, such as 0%, are left out of the HT/TTC/TVA totals and of _ttva.
-			if (ttcpertva[k] > 0)
+			// Rates that took nothing are left out of the HT/TTC/TVA totals and of _ttva.
+			if (remiserespertva[k] > 0)
 			{
 				totalttc2 += remiserespertva[k];
 				double htexhtva = remiserespertva[k] / (1 + totarticlespertva[k] / 100.0);

@@ -5,6 +5,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,7 +24,7 @@ INSERT INTO users VALUES
  (2, 'o', 'Paul', 'Durand', 'Monsieur', 'française', '', 'CS2', '1978-06-20 00:00:00', 'Nantes', '9 rue D');
 INSERT INTO shows VALUES
  (1, 'o', 'Cyrano', 1, '2026-12-04 20:30:00', 'CYR-01', 'Plein tarif:25:0:0;Balcon:18:1:0;Programme:5:-1:1', '5.5;20', 'Orchestre:200;Balcon:80', '1:2:120:Comédien:0;2:6:90:Régisseur:0', 10, 100, 3.5),
- (2, 'o', 'Misanthrope', 2, '2026-12-08 19:00:00', 'MIS-01', 'Plein tarif:20:0:0', '5.5', 'Salle:120', '1:1:300:Comédien:0;2:7:60:Régisseur:0', 0, 0, 0),
+ (2, 'o', 'Misanthrope', 2, '2026-12-07 19:00:00', 'MIS-01', 'Plein tarif:20:0:0', '5.5', 'Salle:120', '1:1:300:Comédien:0;2:7:60:Régisseur:0', 0, 0, 0),
  (3, 'x', 'Autre', 1, '2026-12-05 20:30:00', 'AUT-01', 'Plein tarif:10:0:0', '5.5', 'Salle:50', '', 0, 0, 0);
 INSERT INTO reserves VALUES
  (1, 'o', 1, '2026-12-02 10:00:00', '2;1;1', '', '', '30$2$2026-12-02 10:00:00$A;43$1$2026-12-02 10:00:00$A'),
@@ -163,8 +165,8 @@ INSERT INTO transactions VALUES
 	public void type4_shows_per_person()
 	{
 		string r = report(4);
-		Assert.Contains("1 Jeanne Martin</color>\n<color=blue>Cyrano 04/12/2026 20:30:00</color>\n<color=purple>Cachet 120€</color>\n<color=blue>Misanthrope 08/12/2026 19:00:00</color>\n<color=purple>Forfait 300€</color>", r);
-		Assert.Contains("2 Paul Durand</color>\n<color=blue>Cyrano 04/12/2026 20:30:00</color>\n<color=purple>Cachet 90€</color>\n<color=blue>Misanthrope 08/12/2026 19:00:00</color>\n<color=purple>Cachet 60€</color>", r);
+		Assert.Contains("1 Jeanne Martin</color>\n<color=blue>Cyrano 04/12/2026 20:30:00</color>\n<color=purple>Cachet 120€</color>\n<color=blue>Misanthrope 07/12/2026 19:00:00</color>\n<color=purple>Forfait 300€</color>", r);
+		Assert.Contains("2 Paul Durand</color>\n<color=blue>Cyrano 04/12/2026 20:30:00</color>\n<color=purple>Cachet 90€</color>\n<color=blue>Misanthrope 07/12/2026 19:00:00</color>\n<color=purple>Cachet 60€</color>", r);
 	}
 
 	[Fact]
@@ -187,14 +189,18 @@ INSERT INTO transactions VALUES
 		Assert.Contains("mercredi 2 décembre 2026 Montant TTC=73, Nb places=2<", r);
 		Assert.Contains("jeudi 3 décembre 2026 Montant TTC=0, Nb places=0<", r);
 		Assert.EndsWith("Total:  Montant TTC=73, Nb places=2</color>", r);
+		Task<string> all = Task.Run(() => { CultureInfo.CurrentCulture = new CultureInfo("fr-FR"); return report(7, "", "", "", ""); });
+		Assert.True(all.Wait(20000));
+		Assert.Contains("En cours...\n<color=black>mercredi 2 décembre 2026 Montant TTC=73, Nb places=2<", all.Result);
+		Assert.EndsWith("lundi 7 décembre 2026 Montant TTC=40, Nb places=2</color>\n<color=blue>Total:  Montant TTC=113, Nb places=4</color>", all.Result);
 	}
 
 	[Fact]
 	public void type8_hours_and_cachets()
 	{
 		string r = report(8);
-		Assert.Contains("\n\n1 Jeanne Martin\nCyrano                         CYR-01               Grande salle         04/12/2026 20:30:00            6,00 H \nMisanthrope                    MIS-01               Salle du Marché      08/12/2026 19:00:00            forfait\nHeures totales: 6,00\nTotal cachets: 0,5", r);
-		Assert.Contains("\n\n2 Paul Durand\nCyrano                         CYR-01               Grande salle         04/12/2026 20:30:00            4,00 H \nMisanthrope                    MIS-01               Salle du Marché      08/12/2026 19:00:00            3,00 H \nHeures totales: 7,00\nFait!", r);
+		Assert.Contains("\n\n1 Jeanne Martin\nCyrano                         CYR-01               Grande salle         04/12/2026 20:30:00            6,00 H \nMisanthrope                    MIS-01               Salle du Marché      07/12/2026 19:00:00            forfait\nHeures totales: 6,00\nTotal cachets: 0,5", r);
+		Assert.Contains("\n\n2 Paul Durand\nCyrano                         CYR-01               Grande salle         04/12/2026 20:30:00            4,00 H \nMisanthrope                    MIS-01               Salle du Marché      07/12/2026 19:00:00            3,00 H \nHeures totales: 7,00\nFait!", r);
 	}
 
 	[Fact]
@@ -203,12 +209,26 @@ INSERT INTO transactions VALUES
 		string[] pdfs = { "contrat Jeanne Martin.pdf", "contrat Paul Durand.pdf" };
 		foreach (string pdf in pdfs)
 			File.Delete(pdf);
+		DateTime started = DateTime.UtcNow;
 		string r = report(9);
 		Assert.Contains("<color=red>Paul Durand: Numéro sécurité sociale non documenté</color>", r);
 		Assert.DoesNotContain("Jeanne Martin: ", r);
 		for (int i = 0; i < 300 && !(File.Exists(pdfs[0]) && File.Exists(pdfs[1])); i++)
 			Thread.Sleep(100);
 		Assert.True(File.Exists(pdfs[0]) && File.Exists(pdfs[1]));
+		// The contract fields that stats2 wrote to a temp file for pdf.exe: venues and weekly hours.
+		List<string> contracts = new List<string>();
+		foreach (string file in Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp"))
+		{
+			if (File.GetLastWriteTimeUtc(file) < started || !File.ReadAllText(file).Contains("LISTESEMAINESAVECHEURES"))
+				continue;
+			JObject fields = JObject.Parse(File.ReadAllText(file));
+			contracts.Add(fields["LISTELIEUXREPRESENTATION"] + "|" + fields["LISTESEMAINESAVECHEURES"]);
+		}
+		contracts.Sort();
+		Assert.Equal(new[] {
+			"\r\nGrande salle 1 rue A\r\nSalle du Marché 2 rue B|Semaine du lundi 30 novembre 2026 au dimanche 6 décembre 2026 : 4 heures\r\nSemaine du lundi 7 décembre 2026 au dimanche 13 décembre 2026 : 3 heures",
+			"\r\nGrande salle 1 rue A|Semaine du lundi 30 novembre 2026 au dimanche 6 décembre 2026 : 6 heures" }, contracts);
 	}
 
 	[Fact]
