@@ -220,9 +220,12 @@ INSERT INTO transactions VALUES
 		List<string> contracts = new List<string>();
 		foreach (string file in Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp"))
 		{
-			if (File.GetLastWriteTimeUtc(file) < started || !File.ReadAllText(file).Contains("LISTESEMAINESAVECHEURES"))
+			if (File.GetLastWriteTimeUtc(file) < started)
 				continue;
-			JObject fields = JObject.Parse(File.ReadAllText(file));
+			string text = File.ReadAllText(file);
+			if (!text.Contains("LISTESEMAINESAVECHEURES"))
+				continue;
+			JObject fields = JObject.Parse(text);
 			contracts.Add(fields["LISTELIEUXREPRESENTATION"] + "|" + fields["LISTESEMAINESAVECHEURES"]);
 		}
 		contracts.Sort();
