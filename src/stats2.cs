@@ -1065,7 +1065,7 @@ public class stats2 : MonoBehaviour
 			// Reservation positions past the end of p_reserves are skipped.
 			if (i_reserve >= cloud.p_reserves.Count)
 				continue;
-			string[] caps = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[i_reserve].showid)].prices.Split(';');
+			string[] showprices = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[i_reserve].showid)].prices.Split(';');
 
 			string[] tvss = cloud.p_shows[cloud.getshowposfromid(cloud.p_reserves[i_reserve].showid)].tva.Split(';');
 
@@ -1092,13 +1092,13 @@ public class stats2 : MonoBehaviour
 			{
 				if (nbtpc[i] > 0)
 				{
-					string s = caps[i].Split(':')[0];
+					string s = showprices[i].Split(':')[0];
 					double p;
 					int ptva;
 					// Each price entry is ':'-separated: field 0 is the name, field 1 the TTC
 					// price and field 3 an index into the show's ';'-separated VAT rates. Entries
 					// that do not parse are left out of every VAT line.
-					if (int.TryParse(caps[i].Split(':')[3], out ptva) && ptva>=0 && ptva<tvss.Length && double.TryParse(caps[i].Split(':')[1].Replace(',', '.'), NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out p))
+					if (int.TryParse(showprices[i].Split(':')[3], out ptva) && ptva>=0 && ptva<tvss.Length && double.TryParse(showprices[i].Split(':')[1].Replace(',', '.'), NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out p))
 					{
 						double tv = 0;
 						int tvi = ptva;
@@ -1140,16 +1140,16 @@ public class stats2 : MonoBehaviour
 		{
 			ret += "<color=#008000ff>";
 		}
-		List<double> totarticlespertva = new List<double>();
-		List<double> remiserespertva = new List<double>();
+		List<double> tauxtva = new List<double>();
 		List<double> ttcpertva = new List<double>();
+		List<double> tvapertva = new List<double>();
 		for (i=0; i<prices.Count; i++)
 				{
-			if (!totarticlespertva.Contains(tvas[i]))
+			if (!tauxtva.Contains(tvas[i]))
 			{
-				totarticlespertva.Add(tvas[i]);
+				tauxtva.Add(tvas[i]);
+				tvapertva.Add(0);
 				ttcpertva.Add(0);
-				remiserespertva.Add(0);
 			}
 		}
 		for (i = 0; i < prices.Count; i++)
@@ -1157,24 +1157,21 @@ public class stats2 : MonoBehaviour
 			if (_nbprices[i] > 0)
 			{
 				ret += "\n" + _nbprices[i].ToString() + " Ticket(s) " + prices[i] + " " + _prices[i].ToString() + "€ Tva " + tvas[i].ToString() + "%";
-				for(j=0; j<totarticlespertva.Count; j++)
+				for(j=0; j<tauxtva.Count; j++)
 				{
-					if (totarticlespertva[j]==tvas[i])
+					if (tauxtva[j]==tvas[i])
 					{
-						remiserespertva[j]+= _prices[i]* _nbprices[i];
+						ttcpertva[j]+= _prices[i]* _nbprices[i];
 					}
 				}
 			}
 		}
-		for (k = 0; k < totarticlespertva.Count; k++)
+		for (k = 0; k < tauxtva.Count; k++)
 		{
-			{
-				// Splits TTC at the given rate. Example: 110 TTC at 10% gives 100 HT and 10 VAT.
-				// The variable named remisettc holds the HT part.
-				double remisettc = remiserespertva[k] / (1 + totarticlespertva[k] / 100);
-				double remisetva = remiserespertva[k] - remisettc;
-				ttcpertva[k] = remisetva;
-			}
+			// Splits TTC at the given rate. Example: 110 TTC at 10% gives 100 HT and 10 VAT.
+			double remiseht = ttcpertva[k] / (1 + tauxtva[k] / 100);
+			double remisetva = ttcpertva[k] - remiseht;
+			tvapertva[k] = remisetva;
 		}
 		if (!nortf)
 		{
@@ -1197,19 +1194,19 @@ public class stats2 : MonoBehaviour
 		double totalttc2 = 0;
 		double totalht2 = 0;
 		double totaltva2 = 0;
-		for (k = 0; k < totarticlespertva.Count; k++)
+		for (k = 0; k < tauxtva.Count; k++)
 		{
 			// Rates that took nothing are left out of the HT/TTC/TVA totals and of _ttva.
-			if (remiserespertva[k] > 0)
+			if (ttcpertva[k] > 0)
 			{
-				totalttc2 += remiserespertva[k];
-				double htexhtva = remiserespertva[k] / (1 + totarticlespertva[k] / 100.0);
+				totalttc2 += ttcpertva[k];
+				double htexhtva = ttcpertva[k] / (1 + tauxtva[k] / 100.0);
 				totalht2 += htexhtva;
-				totaltva2 += ttcpertva[k];
-				ret += "\nTva à " + totarticlespertva[k].ToString("0.00") + "% HT:" + htexhtva.ToString("0.00") + " TVA:" + ttcpertva[k].ToString("0.00") + "€ TTC:" + remiserespertva[k].ToString("0.00") + "€";
+				totaltva2 += tvapertva[k];
+				ret += "\nTva à " + tauxtva[k].ToString("0.00") + "% HT:" + htexhtva.ToString("0.00") + " TVA:" + tvapertva[k].ToString("0.00") + "€ TTC:" + ttcpertva[k].ToString("0.00") + "€";
 				for (j=0; j<_ttva.Count; j++)
                 {
-					if (_ttva[j] == totarticlespertva[k])
+					if (_ttva[j] == tauxtva[k])
 						break;
                 }
 				if (j == _ttva.Count)
@@ -1217,8 +1214,8 @@ public class stats2 : MonoBehaviour
 					_ttva.Add(0);
 					tva.Add(0);
 				}
-				_ttva[j] = totarticlespertva[k];
-				tva[j] += ttcpertva[k];
+				_ttva[j] = tauxtva[k];
+				tva[j] += tvapertva[k];
 			}
 		}
 		if (!nortf)
