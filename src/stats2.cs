@@ -198,7 +198,6 @@ public class stats2 : MonoBehaviour
 
 		showids = "";
 		showposs = new List<int>();
-		spectacles = new List<int>();
 		double bigtotalafacturer = 0;
 		double bigtotalht = 0;
 		double bigtotalttc = 0;
@@ -373,7 +372,6 @@ public class stats2 : MonoBehaviour
 			if (type.value == 4 || type.value == 8 || type.value == 9)
 			{
 				List<int> pids = new List<int>();
-				List<int> pbec = new List<int>();
 				for (i = 0; i < showposs.Count; i++)
                 {
 					int showpos = showposs[i];
@@ -427,7 +425,7 @@ public class stats2 : MonoBehaviour
 								{
 									if (type.value == 4)
 									{
-										results.text += "\n<color=blue>" + cloud.p_shows[showpos].showname + " " + cloud.p_shows[showpos].dt.ToString(new CultureInfo("FR-fr")) + "</color>";
+										results.text += "\n<color=blue>" + cloud.p_shows[showpos].showname + " " + cloud.p_shows[showpos].dt.ToString(new CultureInfo("fr-FR")) + "</color>";
 										int index = cloud.getuserposfromid(peopleid);
 										if (index >= 0 && index < cloud.p_users.Count)
 										{
@@ -465,7 +463,7 @@ public class stats2 : MonoBehaviour
 										if (roompos >= 0)
 											roomname = cloud.p_rooms[roompos].name;
 										results.text += " " + paded(roomname, 20);
-										results.text += " " + paded(cloud.p_shows[showpos].dt.ToString(new CultureInfo("FR-fr")), 30);
+										results.text += " " + paded(cloud.p_shows[showpos].dt.ToString(new CultureInfo("fr-FR")), 30);
 
 										int index = cloud.getuserposfromid(peopleid);
 										double cachets = 0, heures = 0;
@@ -1078,7 +1076,7 @@ public class stats2 : MonoBehaviour
 			List<uint> nbt = new List<uint>();
 			// The second call asks only for the refunded portion; any non-empty result just
 			// triggers the refund notice.
-			string portionrembouseestr = reservelist.toplacestr(cloud, cloud.p_reserves[i_reserve].showid, cloud.p_reserves[i_reserve].types, ref nbr, ref atr, ref tvr, ref nbt, cloud.p_reserves[i_reserve].printed,cloud.p_reserves[i_reserve].refunded, true,false,true,onlyplace);
+			string portionrembouseestr = reservelist.toplacestr(cloud, cloud.p_reserves[i_reserve].showid, cloud.p_reserves[i_reserve].types, ref nbr, ref tvr, ref atr, ref nbt, cloud.p_reserves[i_reserve].printed,cloud.p_reserves[i_reserve].refunded, true,false,true,onlyplace);
 			for (i = 0; i < nbs.Count; i++)
 			{
 				totalamounts[i] += atc[i];
