@@ -882,14 +882,7 @@ public class stats2 : MonoBehaviour
 				ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS = "- " + cloud.p_shows[j].showname+ "  (n° d’objet :" + cloud.p_shows[j].internalid + ")";
 				List<string> _contart = new List<string>();
 				_contart.Add(ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS);
-				ptopdf.LISTELIEUXREPRESENTATION = "";
-				int roompos = cloud.getroomposfromid(cloud.p_shows[j].room);
-				if (roompos >= 0)
-				{
-					ptopdf.LISTELIEUXREPRESENTATION += cloud.p_rooms[roompos].name + " " + cloud.p_rooms[roompos].postaladdress;
-				}
-				// Resets the venue list: the text set just above is discarded, and the venues are
-				// rebuilt in the loop below.
+				// The venues are listed in the loop below.
 				ptopdf.LISTELIEUXREPRESENTATION = "";
 				List<string> _lieuxrepresentation = new List<string>();
 
@@ -945,7 +938,7 @@ public class stats2 : MonoBehaviour
 				for (i = 0; i<contrats[k].showids.Count; i++)
 				{
 					j = cloud.getshowposfromid(contrats[k].showids[i]);
-					roompos = cloud.getroomposfromid(cloud.p_shows[j].room);
+					int roompos = cloud.getroomposfromid(cloud.p_shows[j].room);
 					if (roompos >= 0)
 					{
 						string lieu = cloud.p_rooms[roompos].name + " " + cloud.p_rooms[roompos].postaladdress;
