@@ -733,30 +733,28 @@ public class stats2 : MonoBehaviour
 					// The combined block is printed only when more than one show is selected.
 					if(showposs.Count>1)
 					{ 
+						results.text += "\n\nTotaux pour l'ensemble des spectacles sélectionnés";
+						int j2;
+						for (j2 = 0; j2 < cloud.p_pms.Count; j2++)
 						{
-							results.text += "\n\nTotaux pour l'ensemble des spectacles sélectionnés";
-							int j2;
-							for (j2 = 0; j2 < cloud.p_pms.Count; j2++)
+							if (totalrecettes[j2] != 0)
 							{
-								if (totalrecettes[j2] != 0)
+								if (cloud.p_pms[j2].fixedvalue == 0)
 								{
-									if (cloud.p_pms[j2].fixedvalue == 0)
-									{
-										results.text += "\r\n" + cloud.p_pms[j2].title + " " + totalrecettes[j2].ToString("0.00€");
-									}
-									else
-									{
-                                        if (Math.Round(totalrecettes[j2] * 100) % Math.Round(cloud.p_pms[j2].fixedvalue * 100) == 0)
-                                        {
-                                            results.text += "\r\n" + cloud.p_pms[j2].title + " " + Math.Round(totalrecettes[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + totalrecettes[j2].ToString("0.00€");
-                                        }
-                                        else
-                                        {
-                                            results.text += "\n\n<color=red>montant anormal pour ce moyen de paiement";
-											results.text += "\r\n" + cloud.p_pms[j2].title + " " + totalrecettes[j2].ToString("0.00€") + "</color>";
-                                        }
-                                    }
+									results.text += "\r\n" + cloud.p_pms[j2].title + " " + totalrecettes[j2].ToString("0.00€");
 								}
+								else
+								{
+                                    if (Math.Round(totalrecettes[j2] * 100) % Math.Round(cloud.p_pms[j2].fixedvalue * 100) == 0)
+                                    {
+                                        results.text += "\r\n" + cloud.p_pms[j2].title + " " + Math.Round(totalrecettes[j2] / cloud.p_pms[j2].fixedvalue) + "x" + cloud.p_pms[j2].fixedvalue.ToString("0.00") + "=" + totalrecettes[j2].ToString("0.00€");
+                                    }
+                                    else
+                                    {
+                                        results.text += "\n\n<color=red>montant anormal pour ce moyen de paiement";
+										results.text += "\r\n" + cloud.p_pms[j2].title + " " + totalrecettes[j2].ToString("0.00€") + "</color>";
+                                    }
+                                }
 							}
 						}
 
