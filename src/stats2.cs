@@ -40,8 +40,8 @@ public class stats2 : MonoBehaviour
 	public void ongscok(string s) { cloud.OnSuccess -= this.ongscok; cloud.OnError -= this.ongscerr; cloud.parsesc(s); getscok = 1; }
 	public void ongscerr(string s) { Debug.LogError("ongscerr:" + s); cloud.OnSuccess -= this.ongscok; cloud.OnError -= this.ongscerr; getscok = -1; }
 	/// <summary>
-	/// Parses before unsubscribing, unlike the other success handlers; the flag is still set last,
-	/// so the coroutine sees the parsed list.
+	/// ongpmok and ongpok parse before unsubscribing, unlike the other success handlers; the flag
+	/// is still set last, so the coroutine sees the parsed list.
 	/// </summary>
 	public void ongpmok(string s) { cloud.parsepms(s); cloud.OnSuccess -= this.ongpmok; cloud.OnError -= this.ongpmerr; getgpmok = 1; }
 	public void ongpmerr(string s) { Debug.LogError("ongpmerr:" + s); cloud.OnSuccess -= this.ongpmok; cloud.OnError -= this.ongpmerr; getgpmok = -1; }
@@ -878,8 +878,8 @@ public class stats2 : MonoBehaviour
 				DateTime mindt = cloud.p_shows[j].dt;
 				DateTime maxdt = cloud.p_shows[j].dt;
 				ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS = "- " + cloud.p_shows[j].showname+ "  (n° d’objet :" + cloud.p_shows[j].internalid + ")";
-				List<string> _contart = new List<string>();
-				_contart.Add(ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS);
+				List<string> _nomsspectacles = new List<string>();
+				_nomsspectacles.Add(ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS);
 				// The venues are listed in the loop below.
 				ptopdf.LISTELIEUXREPRESENTATION = "";
 				List<string> _lieuxrepresentation = new List<string>();
@@ -948,9 +948,9 @@ public class stats2 : MonoBehaviour
 					}
 
 					string newcon = "- " + cloud.p_shows[j].showname + "  (n° d’objet :" + cloud.p_shows[j].internalid + ")";
-					if (!_contart.Contains(newcon))
+					if (!_nomsspectacles.Contains(newcon))
 					{
-						_contart.Add(newcon);
+						_nomsspectacles.Add(newcon);
 						ptopdf.LISTENOMSPECTACLESAVECNUMEROOBJETS += "\r\n" + newcon;
 					}
 					if (mindt > cloud.p_shows[j].dt)
@@ -1090,8 +1090,7 @@ public class stats2 : MonoBehaviour
 					if (int.TryParse(showprices[i].Split(':')[3], out ptva) && ptva>=0 && ptva<tvss.Length && double.TryParse(showprices[i].Split(':')[1].Replace(',', '.'), NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out p))
 					{
 						double tv = 0;
-						int tvi = ptva;
-						if(tvi<tvss.Length && double.TryParse(tvss[tvi].Replace(',', '.'), NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out tv))
+						if(ptva<tvss.Length && double.TryParse(tvss[ptva].Replace(',', '.'), NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out tv))
 						{
 							// Tickets are grouped by name, price and rate, so the same name at two
 							// prices makes two lines.
